@@ -39,6 +39,7 @@ namespace Fury.Behaviors
 			Controllers = new ControllerCollection();
 			Controllers.Add(new TokenController());
 			Controllers.Add(new TagController(tag));
+			State = UnitStates.Initializing;
 		}
 
 		[Obfuscation(Feature = "renaming", Exclude = true)]

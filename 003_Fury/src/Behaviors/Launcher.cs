@@ -8,7 +8,7 @@ using UnityEngine.Scripting;
 namespace Fury.Behaviors
 {
     /// <summary>
-    /// Starts a local test match from the Lobby when run in the editor, or in builds when DebugOnly
+    /// Starts a local test match from the Menu when run in the editor, or in builds when DebugOnly
     /// is off.
     /// </summary>
     [AddComponentMenu("Fury/Launcher")]
@@ -21,7 +21,7 @@ namespace Fury.Behaviors
         [Obfuscation(Feature = "renaming", Exclude = true)]
         private void Start()
         {
-            if (Manager.Instance.GameState != GameStates.Lobby)
+            if (Manager.Instance.GameState != GameStates.Menu)
             {
                 return;
             }
@@ -77,13 +77,12 @@ namespace Fury.Behaviors
                         continue;
                     }
 
-                    if (mapCmdr.CommanderType != CommanderTypes.None && mapCmdr.CommanderType != CommanderTypes.Player)
+                    if (mapCmdr.CommanderType != CommanderTypes.AI && mapCmdr.CommanderType != CommanderTypes.Both)
                     {
                         continue;
                     }
 
-                    // First throws when nothing matches, so the null check below never runs for a
-                    // missing commander.
+                    // First returns null when nothing matches, so an empty slot gets an AI commander.
                     Commander cmdr = Manager.Instance.Commanders.First(c => c.Index == mapCmdr.DefaultIndex);
                     
                     if (cmdr == null)

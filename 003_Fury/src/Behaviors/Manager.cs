@@ -979,7 +979,7 @@ namespace Fury.Behaviors
             {
                 int oldAmt = generator.Amount;
                 generator.Amount += mod;
-                int change = oldAmt - generator.Amount;
+                int change = generator.Amount - oldAmt;
 
                 if (OnEnergyAmountChanged != null)
                     OnEnergyAmountChanged(unit, energy, change);

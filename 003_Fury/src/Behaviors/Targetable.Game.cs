@@ -80,7 +80,7 @@ namespace Fury.Behaviors
 				// ignoring dynamic ones.
 				var ray = new Ray(transform.position + Vector3.up * 10000.0f, Vector3.down);
 
-				RaycastHit? closestHit = null;
+				Vector3? closestHit = null;
 				var closestDistance = float.MaxValue;
 				var hits = Physics.RaycastAll(ray);
 				for (int j = 0; j < hits.Length; j++)

@@ -32,33 +32,33 @@ namespace Fury.Database
         /// The returned object is the status tag, later passed to OnStatusRemoved and
         /// IPeriodic.OnUpdate.
         /// </summary>
-        public virtual object OnStatusAdded(Unit target, Unit from)
+        public virtual object OnStatusAdded(Behaviors.Unit target, Behaviors.Unit from)
         {
             return null;
         }
 
-        public virtual void OnStatusRemoved(object tag, Unit target, Unit from)
+        public virtual void OnStatusRemoved(object tag, Behaviors.Unit target, Behaviors.Unit from)
         {
         }
 
         public interface IHealth
         {
-            int GetModifier(Unit from, Unit target);
+            int GetModifier(Behaviors.Unit from, Behaviors.Unit target);
         }
 
         public interface IHealthChange
         {
-            float GetModifier(Unit target, Unit changer, ChangeSource source, int baseAmount);
+            float GetModifier(Behaviors.Unit target, Behaviors.Unit changer, ChangeSource source, int baseAmount);
         }
 
         public interface IHealthChangeCaused
         {
-            float GetModifier(Unit changer, Unit target, ChangeSource source, int baseAmount);
+            float GetModifier(Behaviors.Unit changer, Behaviors.Unit target, ChangeSource source, int baseAmount);
         }
 
         public interface IOrderable
         {
-            bool IsOrderable(Unit from, Unit target);
+            bool IsOrderable(Behaviors.Unit from, Behaviors.Unit target);
         }
         
         public interface IPeriodic
@@ -68,17 +68,17 @@ namespace Fury.Database
             /// <summary>
             /// Returns the new tag that replaces the previous one for the next call.
             /// </summary>
-            object OnUpdate(object tag, Unit unit, Unit from);
+            object OnUpdate(object tag, Behaviors.Unit unit, Behaviors.Unit from);
         }
 
         public interface ISpeed
         {
-            float GetModifier(Unit from, Unit target);
+            float GetModifier(Behaviors.Unit from, Behaviors.Unit target);
         }
 
         public interface IStun
         {
-            bool IsStunned(Unit from, Unit target);
+            bool IsStunned(Behaviors.Unit from, Behaviors.Unit target);
         }
     }
 }

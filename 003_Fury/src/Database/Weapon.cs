@@ -63,7 +63,7 @@ namespace Fury.Database
             get { return _Damage; }
         }
 
-        public virtual void OnAttackBegin(Unit attacker, Unit target)
+        public virtual void OnAttackBegin(Behaviors.Unit attacker, Behaviors.Unit target)
         {
         }
 
@@ -71,7 +71,7 @@ namespace Fury.Database
         /// Default hit applies -Damage with this weapon as the source, so status modifiers can tell
         /// weapon damage apart.
         /// </summary>
-        public virtual void OnAttackComplete(Unit attacker, Unit target)
+        public virtual void OnAttackComplete(Behaviors.Unit attacker, Behaviors.Unit target)
         {
             target.ModifyHealth(-Damage, attacker, this);
         }
