@@ -57,7 +57,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>What StartCoroutine returns; yielding it waits until that coroutine ends.</summary>
+    /// <summary>What StartCoroutine returns.</summary>
     public sealed class Coroutine
     {
         internal bool done;

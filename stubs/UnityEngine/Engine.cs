@@ -355,7 +355,6 @@ namespace UnityEngine
             internal Coroutine handle;
             internal int readyFrame;
             internal double resumeAt;
-            internal Coroutine waitFor;
         }
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator iterator)
@@ -393,11 +392,8 @@ namespace UnityEngine
             var yielded = r.iterator.Current;
             r.readyFrame = frameCount + 1;
             r.resumeAt = 0;
-            r.waitFor = null;
             if (yielded is WaitForSeconds wait)
                 r.resumeAt = clock + wait.seconds;
-            else if (yielded is Coroutine other && !other.done)
-                r.waitFor = other;
         }
 
         static void Finish(Routine r)
@@ -418,8 +414,6 @@ namespace UnityEngine
                     continue;
                 }
                 if (!IsLiveInScene(r.owner.gameObject) || frameCount < r.readyFrame)
-                    continue;
-                if (r.waitFor != null && !r.waitFor.done)
                     continue;
                 if (clock + TimeEpsilon < r.resumeAt)
                     continue;

@@ -109,7 +109,7 @@ namespace UnityEngine
 
         /// <summary>
         /// For each public property of <paramref name="fields"/> (e.g. <c>new { _Radius = 1f }</c>) sets the instance
-        /// field of that name (any visibility, base types too), converting numbers, enums, arrays and lists.
+        /// field of that name (any visibility, base types too), converting numbers and enums.
         /// Throws on an unknown field name. Returns target.
         /// </summary>
         public static T Apply<T>(T target, object fields)

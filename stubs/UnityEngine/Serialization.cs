@@ -202,7 +202,7 @@ namespace UnityEngine
             return null;
         }
 
-        /// <summary>Converts a value for a field or parameter: numbers, enums, arrays and lists of convertible items.</summary>
+        /// <summary>Converts a value for a field or parameter: numbers and enums.</summary>
         internal static object Convert(object value, Type type)
         {
             if (value == null)
@@ -213,41 +213,9 @@ namespace UnityEngine
             if (underlying != null)
                 return Convert(value, underlying);
             if (type.IsEnum)
-            {
-                if (value is string s)
-                    return Enum.Parse(type, s);
                 return Enum.ToObject(type, System.Convert.ToInt64(value, CultureInfo.InvariantCulture));
-            }
-            if (!(value is string) && value is IEnumerable items)
-            {
-                if (type.IsArray && type.GetArrayRank() == 1)
-                {
-                    var element = type.GetElementType();
-                    var list = new List<object>();
-                    foreach (var item in items)
-                        list.Add(Convert(item, element));
-                    var array = Array.CreateInstance(element, list.Count);
-                    for (int i = 0; i < list.Count; i++)
-                        array.SetValue(list[i], i);
-                    return array;
-                }
-                if (IsList(type))
-                {
-                    var element = type.GetGenericArguments()[0];
-                    var list = (IList)Activator.CreateInstance(type);
-                    foreach (var item in items)
-                        list.Add(Convert(item, element));
-                    return list;
-                }
-            }
             if (value is IConvertible && typeof(IConvertible).IsAssignableFrom(type))
                 return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
-            // A user-defined implicit conversion (e.g. a game type to its int id).
-            foreach (var owner in new[] { value.GetType(), type })
-                for (var t = owner; t != null; t = t.BaseType)
-                    foreach (var m in t.GetMethods(BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly))
-                        if (m.Name == "op_Implicit" && m.ReturnType == type && m.GetParameters()[0].ParameterType.IsInstanceOfType(value))
-                            return m.Invoke(null, new[] { value });
             throw new ArgumentException("Cannot use a " + value.GetType().FullName + " as a " + type.FullName + ".");
         }
     }

@@ -66,15 +66,7 @@ namespace Fury.General
         /// </summary>
         public T First(Predicate<T> match)
         {
-            foreach (T item in Items)
-            {
-                if (match(item))
-                {
-                    return item;
-                }
-            }
-
-            return default(T);
+            return Items.Find(match);
         }
 
         /// <summary>
