@@ -78,6 +78,27 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AnEditorDepositGetsItsColliderAndIsClampedOntoStaticGround()
+		{
+			World.Reset();
+			Host.IsPlaying = false;
+			var ore = Host.LoadAsset<Library.Deposit>("Ore", new { _Radius = 1.5f, _Height = 1f });
+			Capsule("Ground", new Vector3(0, -48, 0), 50, 100, true);
+			var sized = Host.Apply(new GameObject("Ore").AddComponent<Deposit>(), new { _Properties = ore });
+			sized.transform.position = new Vector3(0, 6, 0);
+			var bare = new GameObject("Bare").AddComponent<Deposit>();
+			bare.transform.position = new Vector3(3, 6, 0);
+			World.Frames(3);
+
+			var col = Assert.IsType<CapsuleCollider>(sized.GetComponent<Collider>());
+			Assert.False(col.isTrigger);
+			Assert.Equal(new[] { 1.5f, 1f }, new[] { col.radius, col.height });
+			Assert.Equal(2f, sized.transform.position.y, 2);
+			Assert.Null(bare.GetComponent<Collider>());
+			Assert.Equal(2f, bare.transform.position.y, 2);
+		}
+
+		[Fact]
 		public void OnlyUnitsThatRegisterForTriggersReportEnteringOne()
 		{
 			var m = World.Play();

@@ -50,9 +50,9 @@ namespace Fury.Behaviors
 		[Obfuscation(Feature = "renaming", Exclude = true)]
 		void Update()
 		{
-			// Idle reruns the editor checks every frame, since this component also runs in edit
-			// mode.
-			if(State == UnitStates.Idle)
+			// Idle, and a deposit never initialized (Destroyed, as in the editor), rerun the
+			// editor checks every frame, since this component also runs in edit mode.
+			if(State == UnitStates.Idle || State == UnitStates.Destroyed)
 			{
 				if (Properties != null)
 				{
