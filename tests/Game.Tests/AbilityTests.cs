@@ -75,6 +75,33 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AStunnedUnitCastsNothingUntilTheStunIsRemoved()
+		{
+			Stun stun = null;
+			World.Play(() =>
+			{
+				Bolt = Host.LoadAsset<RecordingAbility>("Bolt", new { _RequiresTarget = true, _CastRange = 6f });
+				Mage = Host.LoadAsset<Library.Unit>("Mage", new { _Prefab = Host.Prefab("Mage"), _Abilities = new[] { Bolt } });
+				stun = Host.LoadAsset<Stun>("Stun", new { _Duration = 50f });
+			});
+			var mage = World.Spawn(Mage, 0, Vector3.zero);
+			var target = World.Spawn(World.Soldier, 1, new Vector3(1, 0, 0));
+			mage.AddStatus(stun, null);
+			World.Frames(2);
+
+			mage.Order(Bolt, target, Vector3.zero);
+			World.Frames(2);
+			Assert.Empty(Bolt.Casts);
+			Assert.Equal(UnitStates.Idle, mage.State);
+
+			mage.RemoveStatus(stun);
+			World.Frames(2);
+			mage.Order(Bolt, target, Vector3.zero);
+			World.Frames(3);
+			Assert.Equal(new Targetable[] { target }, Bolt.Casts);
+		}
+
+		[Fact]
 		public void TheHudQueuesCastersWithTheAbilityAndPicksTheNearestThatCanCast()
 		{
 			Play();

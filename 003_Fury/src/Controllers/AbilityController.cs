@@ -51,7 +51,8 @@ namespace Fury.Controllers
 
 		internal override void Update()
 		{
-			if (State == AbilityControllerStates.None)
+			StatusController sta = Parent.Controllers.StatusController;
+			if (State == AbilityControllerStates.None || sta != null && sta.IsStunned)
 			{
 				return;
 			}
