@@ -13,6 +13,7 @@ namespace Game.Tests
 	public class AbilityTests
 	{
 		RecordingAbility Bolt, Quake;
+		Stun Stun;
 		Library.Unit Mage;
 		List<OrderTypes> Orders = new List<OrderTypes>();
 
@@ -23,6 +24,7 @@ namespace Game.Tests
 				Bolt = Host.LoadAsset<RecordingAbility>("Bolt", new { _RequiresTarget = true, _CastRange = 2f });
 				Quake = Host.LoadAsset<RecordingAbility>("Quake", new { _CastRange = 3f });
 				Mage = Host.LoadAsset<Library.Unit>("Mage", new { _Prefab = Host.Prefab("Mage"), _Abilities = new[] { Bolt, Quake } });
+				Stun = Host.LoadAsset<Stun>("Stun", new { _Duration = 50f });
 			});
 			m.OnOrderGiven += (u, order) => Orders.Add(order);
 			return m;
@@ -77,16 +79,10 @@ namespace Game.Tests
 		[Fact]
 		public void AStunnedUnitCastsNothingUntilTheStunIsRemoved()
 		{
-			Stun stun = null;
-			World.Play(() =>
-			{
-				Bolt = Host.LoadAsset<RecordingAbility>("Bolt", new { _RequiresTarget = true, _CastRange = 6f });
-				Mage = Host.LoadAsset<Library.Unit>("Mage", new { _Prefab = Host.Prefab("Mage"), _Abilities = new[] { Bolt } });
-				stun = Host.LoadAsset<Stun>("Stun", new { _Duration = 50f });
-			});
+			Play();
 			var mage = World.Spawn(Mage, 0, Vector3.zero);
 			var target = World.Spawn(World.Soldier, 1, new Vector3(1, 0, 0));
-			mage.AddStatus(stun, null);
+			mage.AddStatus(Stun, null);
 			World.Frames(2);
 
 			mage.Order(Bolt, target, Vector3.zero);
@@ -94,7 +90,7 @@ namespace Game.Tests
 			Assert.Empty(Bolt.Casts);
 			Assert.Equal(UnitStates.Idle, mage.State);
 
-			mage.RemoveStatus(stun);
+			mage.RemoveStatus(Stun);
 			World.Frames(2);
 			mage.Order(Bolt, target, Vector3.zero);
 			World.Frames(3);
