@@ -193,9 +193,9 @@ namespace Fury
 					t2 = t;
 				}
 
-				// The earlier root is the first contact. A root below 0 would place the result
-				// behind start.
-				if (t1 < time) time = t1;
+				// The earlier root is the first contact. Both roots below 0 mean the circle moves
+				// away, so it does not stop.
+				if (t1 >= 0 && t1 < time) time = t1;
 			}
 
 			return start + delta * time;

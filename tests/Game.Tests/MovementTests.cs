@@ -106,6 +106,9 @@ namespace Game.Tests
 				}
 			}
 			Assert.Equal(3f, theirs.transform.position.x);
+
+			// A circle moving away from a circle beside it is not stopped.
+			Assert.Equal(new Vector2(10, 0), BoundingCircle.SweepSphere(new Vector2(3, 0), new Vector2(10, 0), 1f, new[] { new BoundingCircle(Vector2.zero, 1f, null) }));
 		}
 
 		[Fact]
