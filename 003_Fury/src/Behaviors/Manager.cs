@@ -463,7 +463,7 @@ namespace Fury.Behaviors
                 if (c.GetComponent<NetworkView>().viewID != id)
                 {
                     this.gameObject.GetComponent<NetworkView>().RPC("CreateCommander", info.sender, new object[] { c.GetComponent<NetworkView>().viewID, false, c.IsAI, (int)c.Index, c.Controllers.TagController.Tag });
-                    if (!c.IsLocal)
+                    if (!c.IsLocal && !c.IsAI)
                     {
                         this.gameObject.GetComponent<NetworkView>().RPC("CreateCommander", c.GetComponent<NetworkView>().viewID.owner, new object[] { setmegan.gameObject.GetComponent<NetworkView>().viewID, false, setmegan.IsAI, (int)setmegan.Index, tag });
                     }
