@@ -281,15 +281,16 @@ namespace Fury
 					}
 					else
 					{
-						// Exceptions from drag handlers are swallowed so input state is still
-						// reset below.
+						// Exceptions from drag handlers are logged and go no further, so input
+						// state is still reset below.
 						try
 						{
 							if (OnDragComplete != null)
 								OnDragComplete(SelectionBox.Value);
 						}
-						catch 
+						catch (Exception e)
 						{
+							Debug.LogException(e);
 						}
 					}
 				}

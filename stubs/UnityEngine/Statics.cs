@@ -47,6 +47,11 @@ namespace UnityEngine
         {
             Host.Log.Add("Warning: " + (message != null ? message.ToString() : "Null"));
         }
+
+        public static void LogException(Exception exception)
+        {
+            Engine.LogException(exception);
+        }
     }
 
     public static class Application

@@ -149,7 +149,7 @@ namespace Fury.Behaviors
 					// Moves each packed spot by the offset from the group centre to the target.
 					// For example, centre (10,0,10) and target (30,0,10) shift a spot at (12,10)
 					// to (32,10). Height comes from the target.
-					this.OrderToPosition((int)(orig.Tag as Unit), new Vector3(orig.Position.x, position.y, orig.Position.y) + (position - center), Manager.Empty);
+					this.OrderToPosition((int)(orig.Tag as Unit), new Vector3(orig.Position.x, center.y, orig.Position.y) + (position - center), Manager.Empty);
 				}
 
 				return true;

@@ -56,9 +56,9 @@ namespace Fury.Controllers
 
         public float HealthPercentage
         {
-            // Uses the raw stored value, so this can go above 1 when MaxHealth has fallen since
+            // Uses the clamped Health, so this stays within 0..1 when MaxHealth has fallen since
             // the last set.
-            get { return (float)_Health / MaxHealth; }
+            get { return (float)Health / MaxHealth; }
         }
 
         public int MaxHealth
