@@ -31,7 +31,7 @@ namespace Fury.Behaviors
         public Library.Map[] AvailableMaps;
         #endregion
 
-        #region AvailableTypes
+        #region AvailableDefinitions
         public General.ReadOnlyDictionary<int, Library.Definition> AvailableDefinitions;
         #endregion
 
@@ -173,7 +173,7 @@ namespace Fury.Behaviors
         [ObfuscationAttribute(Feature = "renaming", Exclude = true)]
         private void OnPlayerDisconnected(NetworkPlayer player)
         {
-            Commander c = this.Commanders.First((item) => { return item.gameObject.GetComponent<NetworkView>().GetComponent<NetworkView>().owner == player; });
+            Commander c = this.Commanders.First((item) => { return item.gameObject.GetComponent<NetworkView>().owner == player; });
             if (c == null) return;
 
             this.GetComponent<NetworkView>().RPC("RemoveCommander", RPCMode.All, c.Identifier);
@@ -262,13 +262,11 @@ namespace Fury.Behaviors
 
         internal void Startup()
         {
-            //Initialize defintions.
+            //Initialize definitions.
             this.AvailableDefinitions = new General.ReadOnlyDictionary<int, Library.Definition>();
             Library.Definition[] definitions = (Library.Definition[])FindObjectsOfTypeIncludingAssets(typeof(Library.Definition));
-            int typeCounter = 0;
             foreach (Library.Definition def in definitions)
             {
-                if (def is Library.Unit) typeCounter++;
                 AvailableDefinitions.Add(def.DefinitionID, def);
             }
 
@@ -318,27 +316,27 @@ namespace Fury.Behaviors
 
         private CommanderIndices? GetEmptyIndex(bool humansOnly)
         {
-            List<Library.Commander> cmdrset = new List<Library.Commander>();
-            foreach (Library.Commander has in this.Map.Commanders)
+            List<Library.Commander> freeSlots = new List<Library.Commander>();
+            foreach (Library.Commander slot in this.Map.Commanders)
             {
-                if (has.CommanderType == CommanderTypes.Both || has.CommanderType == CommanderTypes.Player)
+                if (slot.CommanderType == CommanderTypes.Both || slot.CommanderType == CommanderTypes.Player)
                 {
-                    cmdrset.Add(has);
+                    freeSlots.Add(slot);
                 }
 
             }
             for (int i = 0; i < Commanders.Count; i++)
             {
-                for (int j = 0; j < cmdrset.Count; j++)
+                for (int j = 0; j < freeSlots.Count; j++)
                 {
-                    if (cmdrset[j].DefaultIndex == Commanders[i].Index)
+                    if (freeSlots[j].DefaultIndex == Commanders[i].Index)
                     {
-                        cmdrset.RemoveAt(j--);
+                        freeSlots.RemoveAt(j--);
                     }
                 }
             }
 
-            foreach (Library.Commander c in cmdrset) return c.DefaultIndex;
+            foreach (Library.Commander c in freeSlots) return c.DefaultIndex;
             return null;
         }
 
@@ -371,11 +369,11 @@ namespace Fury.Behaviors
             if (cmdrcheck != null) return false;
 
             bool perm = false;
-            foreach (Fury.Database.Commander has in this.Map.Commanders)
+            foreach (Fury.Database.Commander slot in this.Map.Commanders)
             {
-                if (has.DefaultIndex == idx)
+                if (slot.DefaultIndex == idx)
                 {
-                    if (has.CommanderType == CommanderTypes.AI || has.CommanderType == CommanderTypes.Both)
+                    if (slot.CommanderType == CommanderTypes.AI || slot.CommanderType == CommanderTypes.Both)
                     {
                         perm = true;
                     }
@@ -404,14 +402,14 @@ namespace Fury.Behaviors
                 return false;
             }
 
-            foreach (Library.Commander has in this.Map.Commanders)
+            foreach (Library.Commander slot in this.Map.Commanders)
             {
-                if (has != null && has.IsRequired)
+                if (slot != null && slot.IsRequired)
                 {
-                    Commander c = this.Commanders.First((item) => { return item.Index == has.DefaultIndex; });
+                    Commander c = this.Commanders.First((item) => { return item.Index == slot.DefaultIndex; });
                     if (c == null)
                     {
-                        Debug.LogWarning("This game cannot start without Commander " + has.DefaultIndex + ".");
+                        Debug.LogWarning("This game cannot start without Commander " + slot.DefaultIndex + ".");
                         return false;
                     }
                 }
@@ -453,9 +451,9 @@ namespace Fury.Behaviors
 
             this.gameObject.GetComponent<NetworkView>().RPC("SetMap", info.sender, new object[] { this.Map.DefinitionID });
             this.CreateCommander(id, false, false, (int)emptyIdx, tag /*Name or stuffs*/);
-            Commander setmegan = Commanders[Commanders.Count - 1];
+            Commander joiner = Commanders[Commanders.Count - 1];
 
-            this.gameObject.GetComponent<NetworkView>().RPC("CreateCommander", info.sender, new object[] { id, true, setmegan.IsAI, (int)emptyIdx, tag });
+            this.gameObject.GetComponent<NetworkView>().RPC("CreateCommander", info.sender, new object[] { id, true, joiner.IsAI, (int)emptyIdx, tag });
 
             for (int i = 0; i < Commanders.Count; i++)
             {
@@ -465,7 +463,7 @@ namespace Fury.Behaviors
                     this.gameObject.GetComponent<NetworkView>().RPC("CreateCommander", info.sender, new object[] { c.GetComponent<NetworkView>().viewID, false, c.IsAI, (int)c.Index, c.Controllers.TagController.Tag });
                     if (!c.IsLocal && !c.IsAI)
                     {
-                        this.gameObject.GetComponent<NetworkView>().RPC("CreateCommander", c.GetComponent<NetworkView>().viewID.owner, new object[] { setmegan.gameObject.GetComponent<NetworkView>().viewID, false, setmegan.IsAI, (int)setmegan.Index, tag });
+                        this.gameObject.GetComponent<NetworkView>().RPC("CreateCommander", c.GetComponent<NetworkView>().viewID.owner, new object[] { joiner.gameObject.GetComponent<NetworkView>().viewID, false, joiner.IsAI, (int)joiner.Index, tag });
                     }
                 }
             }
@@ -496,15 +494,15 @@ namespace Fury.Behaviors
                 Commander cmdrcheck = this.Commanders.First((c) => { return (int)c.Index == idx; });
                 if (cmdrcheck != null) return;
 
-                Library.Commander has = null;
+                Library.Commander slot = null;
                 foreach (Library.Commander m in this.Map.Commanders)
                 {
                     if ((int)m.DefaultIndex == idx)
                         if (m.CommanderType == CommanderTypes.AI || m.CommanderType == CommanderTypes.Both)
-                            has = m;
+                            slot = m;
                 }
 
-                if (has == null) return;
+                if (slot == null) return;
                 local = false;
             }
 
@@ -513,24 +511,24 @@ namespace Fury.Behaviors
             go.GetComponent<NetworkView>().stateSynchronization = NetworkStateSynchronization.Off;
             go.GetComponent<NetworkView>().observed = null;
 
-            Commander comID = go.AddComponent<Commander>();
+            Commander commander = go.AddComponent<Commander>();
 
-            int idxial = 0;
-            foreach (Library.Commander tel in this.Map.Commanders)
+            int team = 0;
+            foreach (Library.Commander slot in this.Map.Commanders)
             {
-                if (tel.DefaultIndex == (CommanderIndices)idx) idxial = tel.DefaultTeam;
+                if (slot.DefaultIndex == (CommanderIndices)idx) team = slot.DefaultTeam;
             }
 
 
             go.transform.parent = gameObject.transform;
-            comID.Initialize((CommanderIndices)(int)idx, local, ai, idxial, tag);
+            commander.Initialize((CommanderIndices)idx, local, ai, team, tag);
 
             if (OnCommanderJoined != null)
             {
-                OnCommanderJoined(comID);
+                OnCommanderJoined(commander);
             }
 
-            Commanders.Add(comID);
+            Commanders.Add(commander);
         }
 
         [RPC, ObfuscationAttribute(Feature = "renaming", Exclude = true)]
@@ -589,7 +587,7 @@ namespace Fury.Behaviors
 
             QueuedRPC.Queue(this.GetComponent<NetworkView>(), "_CreateDeposit", info, RPCPermissions.Server, () =>
             {
-                GameObject go = (GameObject)Instantiate(properties.Prefab);
+                GameObject go = Instantiate(properties.Prefab);
                 Deposit entity = go.GetComponent<Deposit>();
 
                 if (entity == null)
@@ -640,7 +638,7 @@ namespace Fury.Behaviors
 
             QueuedRPC.Queue(this.GetComponent<NetworkView>(), "_CreateUnit", info, RPCPermissions.Server, () =>
             {
-                GameObject go = (GameObject)Instantiate(properties.Prefab);
+                GameObject go = Instantiate(properties.Prefab);
                 Unit entity = go.GetComponent<Unit>();
 
                 if (entity == null)
