@@ -15,7 +15,7 @@ namespace Fury
 		public static Vector2 Position { get; private set; }
 		public static float SensitivityMouse { get; set; }
 		/// <summary>
-		/// Gets whether the Shift key isheld down.
+		/// Gets whether the Shift key is held down.
 		/// </summary>
 		public static bool Shift { get; private set; }
 
@@ -82,7 +82,7 @@ namespace Fury
 			FocusPoint = Vector3.zero;
 
 			RaycastHit hit;
-			// Layer mask bit 4 is Unity's built-in Ignore Raycast layer.
+			// Mask value 4 is layer 2, Unity's built-in Ignore Raycast layer.
 			int ignoreRaycastMask = 4;
 			if (Physics.Raycast(ray, out hit, float.MaxValue, ~(UnitMask | ignoreRaycastMask)))
 			{
@@ -164,8 +164,8 @@ namespace Fury
 
 				for(int i = 0; i < Manager.Instance.Commanders.Count; i++)
 				{
-					var ai = Manager.Instance.Commanders[i];
-					foreach (var unit in ai.Units)
+					var commander = Manager.Instance.Commanders[i];
+					foreach (var unit in commander.Units)
 					{
 						if(unit != null && unit.GetComponent<Collider>() != null && GeometryUtility.TestPlanesAABB(PlaneBuffer, unit.GetComponent<Collider>().bounds))
 						{

@@ -114,8 +114,7 @@ namespace Fury.Behaviors
 				if (a == b) return 0;
 				
 				float ad, bd;
-				var delta = a.gameObject.transform.position - center;
-				ad = delta.sqrMagnitude;
+				ad = (a.gameObject.transform.position - center).sqrMagnitude;
 				bd = (b.gameObject.transform.position - center).sqrMagnitude;
 				
 				return System.Math.Sign(ad - bd);
@@ -144,12 +143,12 @@ namespace Fury.Behaviors
 					bounds.Add(new BoundingCircle(spot, unit.Properties.Radius, unit));
 				}
 
-				foreach (var orig in bounds)
+				foreach (var circle in bounds)
 				{
 					// Moves each packed spot by the offset from the group centre to the target.
 					// For example, centre (10,0,10) and target (30,0,10) shift a spot at (12,10)
 					// to (32,10). Height comes from the target.
-					this.OrderToPosition((int)(orig.Tag as Unit), new Vector3(orig.Position.x, center.y, orig.Position.y) + (position - center), Manager.Empty);
+					this.OrderToPosition((int)(circle.Tag as Unit), new Vector3(circle.Position.x, center.y, circle.Position.y) + (position - center), Manager.Empty);
 				}
 
 				return true;
@@ -214,9 +213,9 @@ namespace Fury.Behaviors
 		private void _SetIndex(int index, NetworkMessageInfo info)
 		{
 			// The index change is dropped if another commander already holds that index.
-			bool combo = Manager.Instance.Commanders.First(c => (int)c.Index == index) == null;
+			bool indexFree = Manager.Instance.Commanders.First(c => (int)c.Index == index) == null;
 
-			if (!combo)
+			if (!indexFree)
 			{
 				return;
 			}

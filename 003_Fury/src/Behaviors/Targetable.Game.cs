@@ -9,17 +9,17 @@ namespace Fury.Behaviors
 	public abstract partial class Targetable : MonoBehaviour, IEntity
 	{
 		/// <summary>
-		/// Checks the game object for a second targetable assistant, this is destroyed immediately.
+		/// Checks the game object for a second targetable component, which is destroyed immediately.
 		/// </summary>
 		internal void CheckUnique()
 		{
 			// Runs in the editor only; the first component is kept and any extras removed.
 			if (!Application.isPlaying)
 			{
-				var assists = gameObject.GetComponents<Targetable>();
-				for(int i = 1; i < assists.Length; i++)
+				var targetables = gameObject.GetComponents<Targetable>();
+				for(int i = 1; i < targetables.Length; i++)
 				{
-					DestroyImmediate(assists[i]);
+					DestroyImmediate(targetables[i]);
 					Debug.LogWarning("Cannot support more than one Unit or Deposit on a GameObject.");
 				}
 			}

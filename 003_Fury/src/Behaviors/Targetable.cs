@@ -40,17 +40,15 @@ namespace Fury.Behaviors
 
 		/// <summary>
 		/// Called when the instance has not been destroyed, this specifies whether or
-		/// not this instance shares a motive in this assistant.
+		/// not this instance is on the other commander's team, or neutral.
 		/// </summary>
 		public abstract bool IsTeamOrNeutral(Commander other);
 
 		/// <summary>
 		/// Upon being called this method will cause the IsDestroyed field to be marked as true,
-		/// then after a brief delay will remove this instance from the assistant.
-		/// In the case that the shared methods are not used and IsDestroyed is used witheld
-		/// you would need to remove the instance from the assistant manually.
+		/// then after a brief delay will remove this instance from the manager.
 		/// <para>By calling this method you cause a game message to be sent throughout the network that will
-		/// destroy the instance, do not mix this with RemoveRange or other similar methods from the assistant.</para>
+		/// destroy the instance.</para>
 		/// </summary>
 		public abstract void Kill();
 	}

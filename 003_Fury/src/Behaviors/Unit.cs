@@ -64,12 +64,12 @@ namespace Fury.Behaviors
         /// Called before the first Update. The controller set is fixed here, and a WeaponController
         /// exists only when the definition has a weapon, so later code must allow it to be null.
         /// </summary>
-        internal void Initialize(Database.Unit entity, Commander commander, int id, byte[] tag)
+        internal void Initialize(Database.Unit properties, Commander commander, int id, byte[] tag)
         {
             Owner = commander;
             Identifier = id;
 
-            _Properties = entity;
+            _Properties = properties;
             Controllers = new ControllerCollection();
             Controllers.Add(new TagController(tag));
             Controllers.Add(new TokenController());
