@@ -112,19 +112,17 @@ namespace Fury
 		/// </summary>
 		public static bool SweepSphere(Vector2 start, Vector2 end, float radius, Vector2 point, out float t)
 		{
-			float r = radius;
 			var diff = point - start;
-			var delt = start - end;
-			var distSqrd = Vector2.Dot(delt, delt);
-			var distSqrd2_ = Vector2.Dot(delt, diff);
-			var diff2 = Vector2.Dot(diff, diff);
-			var diff2r = diff2 - r * r;
+			var motion = start - end;
+			var a = Vector2.Dot(motion, motion);
+			var halfB = Vector2.Dot(motion, diff);
+			var c = Vector2.Dot(diff, diff) - radius * radius;
 
 			t = 1f;
 			
-			if (Vector2.Dot(diff, diff) > r * r)
+			if (Vector2.Dot(diff, diff) > radius * radius)
 			{
-				if (GetLowestPositiveRoot(distSqrd, 2f * distSqrd2_, diff2r, ref t))
+				if (GetLowestPositiveRoot(a, 2f * halfB, c, ref t))
 				{
 					return true;
 				}
@@ -144,36 +142,29 @@ namespace Fury
 		public static Vector2 SweepSphere(Vector2 start, Vector2 end, float radius, System.Collections.Generic.IEnumerable<BoundingCircle> circles)
 		{
 			var delta = end - start;
-			var R = radius;
 			float time = 1;
 
 			foreach (var ring in circles)
 			{
 				var point = ring.Position;
-				// The obstacles do not move, so delta2 is always zero and the relative motion is
-				// just -delta.
-				var end2 = ring.Position;
-				var delta2 = end2 - point;
-
-				var r = ring.Radius;
 
 				var diff = point - start;
-				var delt = delta2 - delta;
+				// The obstacles do not move, so the relative motion is just -delta.
+				var motion = Vector2.zero - delta;
 
-				// Two circles touch when their centres are radius R plus r apart.
-				var R2 = R + r;
+				// Two circles touch when their centres are radius plus ring.Radius apart.
+				var touchDistance = radius + ring.Radius;
 				
-				var distSqrd = Vector2.Dot(delt, delt);
-				var distSqrd2_ = 2f * Vector2.Dot(delt, diff);
-				var diff2 = Vector2.Dot(diff, diff);
-				var diff2r = diff2 - R2 * R2;
+				var a = Vector2.Dot(motion, motion);
+				var b = 2f * Vector2.Dot(motion, diff);
+				var c = Vector2.Dot(diff, diff) - touchDistance * touchDistance;
 
-				if (Vector2.Dot(diff, diff) <= R2 * R2)
+				if (Vector2.Dot(diff, diff) <= touchDistance * touchDistance)
 				{
 					continue;
 				}
 
-				var disc = distSqrd2_ * distSqrd2_ - 4f * distSqrd * diff2r;
+				var disc = b * b - 4f * a * c;
 
 				if (disc < 0)
 				{
@@ -181,10 +172,10 @@ namespace Fury
 				}
 
 				var sqrtd = (float)Math.Sqrt(disc);
-				var isqrt = 1f / (2f * distSqrd);
+				var isqrt = 1f / (2f * a);
 
-				var t1 = (-distSqrd2_ + sqrtd) * isqrt;
-				var t2 = (-distSqrd2_ - sqrtd) * isqrt;
+				var t1 = (-b + sqrtd) * isqrt;
+				var t2 = (-b - sqrtd) * isqrt;
 
 				if (t1 > t2)
 				{
