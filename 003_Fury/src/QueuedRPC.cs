@@ -83,7 +83,7 @@ namespace Fury
 				maxPing = Math.Max(Network.GetAveragePing(commander.GetComponent<NetworkView>().owner), maxPing);
 			}
 
-			// Queue the RPN based on clients current ping.
+			// Queue the RPC based on clients current ping.
 			if (info.timestamp > 0)
 			{
 				// If our RPC was received by the server and requires ownership we need to broadcast the results

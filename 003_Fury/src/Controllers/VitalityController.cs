@@ -75,7 +75,7 @@ namespace Fury.Controllers
 
                 // At least 1, so health-percentage division never divides by zero even with large
                 // negative modifiers.
-                return (int)Math.Max(1, combined);
+                return Math.Max(1, combined);
             }
         }
 

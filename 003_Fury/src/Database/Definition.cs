@@ -41,9 +41,9 @@ namespace Fury.Database
 		/// <summary>
 		/// Lets a definition be used directly as its integer ID; a null definition throws here.
 		/// </summary>
-		public static implicit operator Int32(Definition i)
+		public static implicit operator Int32(Definition definition)
 		{
-			return i.DefinitionID;
+			return definition.DefinitionID;
 		}
 	}
 }
